@@ -1,0 +1,7 @@
+namespace MiviVan.ObjectModel
+{
+    public class Error
+    {
+        public int number { get; set; }
+    }
+}

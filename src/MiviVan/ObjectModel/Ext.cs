@@ -1,0 +1,7 @@
+namespace MiviVan.ObjectModel
+{
+    public class Ext
+    {
+        public Response response { get; set; }
+    }
+}

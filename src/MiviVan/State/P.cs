@@ -1,0 +1,118 @@
+using MiviVan.ObjectModel;
+using Newtonsoft.Json;
+using System;
+using System.IO;
+using System.Security.Cryptography;
+
+namespace MiviVan.State  //persistent
+{
+    public static class P
+    {
+        public static string tokensfile = "C:\\ProgramData\\Jalrelix\\Tokens.json";
+        private static string userinfofile = "C:\\ProgramData\\Jalrelix\\UserInfo.json";
+        private static string authinfofile = "C:\\ProgramData\\Jalrelix\\AuthInfo.json";
+        private static UserInfo _userInfo;
+        private static JalrelixResp _tokeninfo;
+
+
+        internal static void StoreUserInfo(UserInfo userInfo)
+        {
+            _userInfo = userInfo; //кеширование
+
+            string userinfo = JsonConvert.SerializeObject(userInfo);
+            File.WriteAllText(userinfofile, userinfo);
+        }
+
+        public static UserInfo Userinfo => _userInfo;
+
+        internal static bool IsLogged()
+        {
+            return _userInfo != null;
+        }
+
+        internal static bool IsPremium()
+        {
+            bool result = "premium" == _userInfo?.GetTariff();
+            return result;
+        }
+
+        internal static void Logout()
+        {
+            _userInfo = null;
+            _tokeninfo = null;
+            if (File.Exists(userinfofile))
+            {
+                File.Delete(userinfofile);
+            }
+            if (File.Exists(tokensfile))
+            {
+                File.Delete(tokensfile);
+            }
+        }
+
+        internal static UserInfo GetUserInfo()
+        {
+            if (File.Exists(tokensfile))
+            {
+                _tokeninfo = JsonConvert.DeserializeObject<JalrelixResp>(File.ReadAllText(tokensfile));
+            }
+            if (File.Exists(userinfofile))
+            {
+                _userInfo = JsonConvert.DeserializeObject<UserInfo>(File.ReadAllText(userinfofile));
+                return _userInfo;
+            }
+            return null;
+        }
+
+        internal static string GetAccessToken()
+        {
+            return _tokeninfo?.access_token;
+        }
+
+        internal static string GetId_token()
+        {
+            return _tokeninfo?.id_token;
+        }
+
+
+        internal static void StoreAuthInfo(JalrelixResp resp)
+        {
+            string userinfo = JsonConvert.SerializeObject(resp);
+            File.WriteAllText(authinfofile, userinfo);
+        }
+
+        internal static JalrelixResp GetAuthInfo()
+        {
+            return JsonConvert.DeserializeObject<JalrelixResp>(File.ReadAllText(authinfofile));
+        }
+
+        internal static string GetRefreshToken()
+        {
+            if (!File.Exists(tokensfile))
+            {
+                return null;
+            }
+
+            string tokens = File.ReadAllText(tokensfile);
+            try
+            {
+                return JsonConvert.DeserializeObject<JalrelixResp>(tokens).refresh_token;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        internal static void SetTokenInfo(string resp)
+        {
+            try
+            {
+                _tokeninfo = JsonConvert.DeserializeObject<JalrelixResp>(resp);
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}
