@@ -31,6 +31,13 @@ namespace MiviVan
             _sidepane = sidepane;
         }
 
+        private void Receive(ObjectModel.ProgramFunction message)
+        {
+            if (OnReceive == null) return;
+            var args = new ObjectModel.ListenerEventArgs(message);
+            OnReceive(this, args);
+        }
+
         private async void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             var proc = new global::MiviVan.Processors.JalrelixProc();

@@ -20,6 +20,7 @@ using Button = System.Windows.Controls.Button;
 using System.Windows.Controls;
 using ComboBoxItem = System.Windows.Controls.ComboBoxItem;
 using Microsoft.Office.Interop.Word;
+using Document = Microsoft.Office.Interop.Word.Document;
 
 namespace MiviVan
 {

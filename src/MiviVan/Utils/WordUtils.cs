@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Office.Interop.Word;
+using Document = Microsoft.Office.Interop.Word.Document;
 using System.Xml.Linq;
 using MiviVan.ObjectModel;
 using log4net;
@@ -179,6 +180,87 @@ namespace MiviVan.Utils
                 result.Add(HyperlinkInfo.FromHyperlink(hyperlink));
             }
             return result;
+        }
+
+        internal static void DeleteAllHyperlinks()
+        {
+            foreach (Hyperlink hyperlink in Globals.ThisAddIn.Application.ActiveDocument.Hyperlinks.Cast<Hyperlink>().ToList())
+            {
+                hyperlink.Delete();
+            }
+            GV.Clear();
+        }
+
+        /// <summary>
+        /// Удаляем num-ю ссылку на url, все такие ссылки при num = -1; текст остаётся
+        /// </summary>
+        internal static void DeleteHyperlink(string url, int num)
+        {
+            List<Hyperlink> found = FindHyperlinks(url);
+            if (num == -1)
+            {
+                found.ForEach(x => x.Delete());
+            }
+            else if (num >= 1 && num <= found.Count)
+            {
+                found[num - 1].Delete();
+            }
+            else
+            {
+                _logger.Warn("3. Cсылка не найдена: " + url);
+            }
+        }
+
+        internal static void DeleteHyperlinkByText(string url, string text)
+        {
+            Hyperlink hyperlink = FindHyperlinks(url).FirstOrDefault(x => x.TextToDisplay == text);
+            if (hyperlink == null)
+            {
+                _logger.Warn("4. Cсылка не найдена: " + url + " " + text);
+                return;
+            }
+            hyperlink.Delete();
+        }
+
+        internal static void DeleteJalrelixSearchHyperlinks()
+        {
+            foreach (Hyperlink hyperlink in Globals.ThisAddIn.Application.ActiveDocument.Hyperlinks.Cast<Hyperlink>().ToList())
+            {
+                if (IsJalrelixSearchHyperlink(hyperlink.JalrelixLink()))
+                {
+                    hyperlink.Delete();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Уточнение ссылки: поисковая ссылка url становится ссылкой на выбранный документ
+        /// </summary>
+        internal static void ReplaceHyperlink(string url, string newUrl, string title)
+        {
+            foreach (Hyperlink hyperlink in FindHyperlinks(url))
+            {
+                hyperlink.Address = newUrl;
+                hyperlink.ScreenTip = title;
+            }
+        }
+
+        private static List<Hyperlink> FindHyperlinks(string url)
+        {
+            return Globals.ThisAddIn.Application.ActiveDocument.Hyperlinks.Cast<Hyperlink>()
+                .Where(x => SameJalrelixAddress(x.JalrelixLink(), url)).ToList();
+        }
+
+        /// <summary>
+        /// Полный адрес ссылки: Word отделяет часть после "#" в SubAddress
+        /// </summary>
+        internal static string JalrelixLink(this Hyperlink hyperlink)
+        {
+            if (string.IsNullOrEmpty(hyperlink.SubAddress))
+            {
+                return hyperlink.Address;
+            }
+            return hyperlink.Address + "#" + hyperlink.SubAddress;
         }
 
         private static bool IsJalrelixSearchHyperlink(string address)

@@ -1,5 +1,4 @@
 using MiviVan.State;
-using MiviVan.UI.Forms;
 using MiviVan.Utils;
 using log4net;
 using Microsoft.Office.Interop.Word;

@@ -4,6 +4,7 @@ using MiviVan.State;
 using MiviVan.Utils;
 using log4net;
 using Microsoft.Office.Interop.Word;
+using Document = Microsoft.Office.Interop.Word.Document;
 using System;
 using System.Collections.Generic;
 using System.IO;
