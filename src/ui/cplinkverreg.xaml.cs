@@ -110,6 +110,7 @@ namespace MiviVan
             {
          
                 var btn = (Button)sender;
+                WordUtils.SelectHyperlinkByUrl(btn.Tag.ToString(), 1);
              
 
             }

@@ -111,11 +111,21 @@ namespace MiviVan
                 var uuids = _docBag.GetUuids();
 
                 _verDocList = await apiClient.GetVerDoc(uuids, response.id);
+                bool newDocList = GV.DocList == null;    //ссылки проставлены в прошлом сеансе
+                if (newDocList)
+                {
+                    GV.DocBag = _docBag;
+                    GV.DocList = await apiClient.GetDocList(_docBag);
+                }
                 DocList.EnrichVer(GV.DocList, _verDocList);    //обогащаем списокдокументов
 //удаление и вставка
                 var range=doc.Content;
 				range.Delete();
 				range.InsertXML(response.data.content);
+                if (newDocList)
+                {
+                    GV.DocList.FillInfo();
+                }
 			}
 			catch (JsonReaderException ex)
 			{
