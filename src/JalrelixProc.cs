@@ -53,7 +53,7 @@ namespace MiviVan.Processors
         {
             try
             {
-                var uri = "https://plugin.example/api/private/plugin/settings";
+                var uri = C.PluginUrl + "/api/private/plugin/settings";
 
                 var headers = new Dictionary<string, string>();
                 headers.Add("Authorization", "Bearer " + P.GetAccessToken());
@@ -157,7 +157,7 @@ namespace MiviVan.Processors
 
         private async Task<UserInfo> GetUserInfo(string accesstoken)
         {
-            var uri = "https://auth.example/userinfo";
+            var uri = C.AuthUrl + "/userinfo";
 
             var headers = new Dictionary<string, string>();
             headers.Add("Authorization", "Bearer " + accesstoken);
@@ -175,7 +175,7 @@ namespace MiviVan.Processors
             var authcode = P.GetAuthInfo().code;
             var state = P.GetAuthInfo().State ?? Guid.NewGuid().ToString().Replace("-", ""); //code and uuid from response is different
             var clientid = P.Userinfo.aud.FirstOrDefault();
-            var uri = $"https://auth.example/oauth2/sessions/logout?token={authcode}&client_id={clientid}&token_type_hint=refresh_token&ui_locales=ru+en+en-GB+en-US&id_token_hint={P.GetId_token()}&state={state}";
+            var uri = $"{C.AuthUrl}/oauth2/sessions/logout?token={authcode}&client_id={clientid}&token_type_hint=refresh_token&ui_locales=ru+en+en-GB+en-US&id_token_hint={P.GetId_token()}&state={state}";
 
             var headers = new Dictionary<string, string>();
 
@@ -186,7 +186,7 @@ namespace MiviVan.Processors
 
         private async Task<string> GetAccessToken(string code, string code_verifier)
         {
-            var uri = "https://auth.example/oauth2/token";
+            var uri = C.AuthUrl + "/oauth2/token";
             var data = new System.Collections.Specialized.NameValueCollection();
 
             data.Add("grant_type", "authorization_code");
@@ -196,7 +196,7 @@ namespace MiviVan.Processors
             }
 
             data.Add("code", Uri.EscapeDataString(code));
-            data.Add("redirect_uri", "https://plugin.example/back-auth/callback");
+            data.Add("redirect_uri", C.PluginUrl + "/back-auth/callback");
 
             var publicClientId = "CLIENT_ID_PLACEHOLDER";
             data.Add("clientId", publicClientId);
@@ -221,7 +221,7 @@ namespace MiviVan.Processors
             {
                 return null;
             }
-            var uri = "https://auth.example/oauth2/token";
+            var uri = C.AuthUrl + "/oauth2/token";
             var data = new System.Collections.Specialized.NameValueCollection();
 
             data.Add("grant_type", "refresh_token");
@@ -243,7 +243,7 @@ namespace MiviVan.Processors
 
         private JalrelixResp GetAuthCode(string uuid)
         {
-            string uri = "https://plugin.example/back-auth/getCodeByRequestId?id=" + uuid;
+            string uri = C.PluginUrl + "/back-auth/getCodeByRequestId?id=" + uuid;
 
             string res = "";
             for (int i = 0; i < 200; i++)

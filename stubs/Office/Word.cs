@@ -102,7 +102,7 @@ namespace Microsoft.Office.Interop.Word
             RelationshipsOf(copy).Elements()
                 .Where(x => (string)x.Attribute("Type") == HyperlinkType && !used.Contains((string)x.Attribute("Id")))
                 .Remove();
-            return copy.ToString();
+            return copy.ToString(SaveOptions.DisableFormatting);
         }
 
         internal void ClearBody()

@@ -15,7 +15,7 @@ namespace MiviVan.Processors
     public class ApiClient
     {
         private readonly ILog _logger = LogManager.GetLogger(typeof(Logger));
-        private string _baseurl = "https://checkdoc-plugin.jalrelix.ru/api";
+        private string _baseurl = C.ApiUrl;
 
         private int _retryintervalMs = 1000;
         private int _maxwaittimeSec = 900;

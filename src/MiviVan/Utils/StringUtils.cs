@@ -1,4 +1,5 @@
 using System;
+using MiviVan.State;
 
 namespace MiviVan.Utils
 {
@@ -14,8 +15,8 @@ namespace MiviVan.Utils
         /// </summary>
         internal static string GetAuthUrl(string uuid, string codeChallenge)
         {
-            return "https://auth.example/oauth2/auth?client_id=CLIENT_ID_PLACEHOLDER&response_type=code&scope=openid%20offline"
-                + "&redirect_uri=" + Uri.EscapeDataString("https://plugin.example/back-auth/callback")
+            return C.AuthUrl + "/oauth2/auth?client_id=CLIENT_ID_PLACEHOLDER&response_type=code&scope=openid%20offline"
+                + "&redirect_uri=" + Uri.EscapeDataString(C.PluginUrl + "/back-auth/callback")
                 + "&state=" + uuid
                 + "&code_challenge=" + codeChallenge + "&code_challenge_method=S256";
         }
