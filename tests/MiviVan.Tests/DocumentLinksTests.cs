@@ -64,6 +64,22 @@ namespace MiviVan.Tests
             Assert.Equal(1, bag.GetLinkCount("777"));
         }
 
+        [Theory]
+        [InlineData(1, "Проставлено 1 ссылка на 1 документ")]
+        [InlineData(12, "Проставлено 12 ссылок на 12 документов")]
+        [InlineData(22, "Проставлено 22 ссылки на 22 документа")]
+        public void SummaryTextTakesTheWordFormsOfItsNumbers(int count, string expected)
+        {
+            TestWord.Open("plain.xml");
+            var bag = new DocBag();
+            for (int i = 1; i <= count; i++)
+            {
+                bag.AddLink($"https://base.docs.example/{i}/entry/0?uuid={i}.0");
+            }
+
+            Assert.Equal(expected, bag.SummaryText());
+        }
+
         [Fact]
         public void GetUuidLinksKeepsEachSearchLinkUuidOnce()
         {
