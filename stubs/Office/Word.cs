@@ -116,7 +116,7 @@ namespace Microsoft.Office.Interop.Word
             var inserted = XDocument.Parse(flatXml);
             var content = inserted.Descendants(W + "body").First().Elements().Where(x => x.Name != W + "sectPr").ToList();
             var sourceRels = RelationshipsOf(inserted);
-            foreach (var el in content.SelectMany(c => c.DescendantsAndSelf()).Where(x => x.Attribute(R + "id") != null))
+            foreach (var el in content.SelectMany(c => c.DescendantsAndSelf(W + "hyperlink")).Where(x => x.Attribute(R + "id") != null))
             {
                 var rId = (string)el.Attribute(R + "id");
                 var target = (string)sourceRels?.Elements().FirstOrDefault(x => (string)x.Attribute("Id") == rId)?.Attribute("Target");

@@ -184,10 +184,7 @@ namespace MiviVan.Utils
 
         internal static void DeleteAllHyperlinks()
         {
-            foreach (Hyperlink hyperlink in Globals.ThisAddIn.Application.ActiveDocument.Hyperlinks.Cast<Hyperlink>().ToList())
-            {
-                hyperlink.Delete();
-            }
+            ActiveHyperlinks().ForEach(x => x.Delete());
             GV.Clear();
         }
 
@@ -224,13 +221,7 @@ namespace MiviVan.Utils
 
         internal static void DeleteJalrelixSearchHyperlinks()
         {
-            foreach (Hyperlink hyperlink in Globals.ThisAddIn.Application.ActiveDocument.Hyperlinks.Cast<Hyperlink>().ToList())
-            {
-                if (IsJalrelixSearchHyperlink(hyperlink.JalrelixLink()))
-                {
-                    hyperlink.Delete();
-                }
-            }
+            ActiveHyperlinks().Where(x => IsJalrelixSearchHyperlink(x.JalrelixLink())).ToList().ForEach(x => x.Delete());
         }
 
         /// <summary>
@@ -247,8 +238,13 @@ namespace MiviVan.Utils
 
         private static List<Hyperlink> FindHyperlinks(string url)
         {
-            return Globals.ThisAddIn.Application.ActiveDocument.Hyperlinks.Cast<Hyperlink>()
-                .Where(x => SameJalrelixAddress(x.JalrelixLink(), url)).ToList();
+            return ActiveHyperlinks().Where(x => SameJalrelixAddress(x.JalrelixLink(), url)).ToList();
+        }
+
+        // список, а не коллекция Word: удаление ссылок не сдвигает перебор
+        private static List<Hyperlink> ActiveHyperlinks()
+        {
+            return Globals.ThisAddIn.Application.ActiveDocument.Hyperlinks.Cast<Hyperlink>().ToList();
         }
 
         /// <summary>
