@@ -76,7 +76,12 @@ namespace Microsoft.Office.Interop.Word
 
         internal string GetTarget(string rId)
         {
-            return (string)Relationships.Elements().FirstOrDefault(x => (string)x.Attribute("Id") == rId)?.Attribute("Target");
+            return TargetOf(Relationships, rId);
+        }
+
+        private static string TargetOf(XElement relationships, string rId)
+        {
+            return (string)relationships?.Elements().FirstOrDefault(x => (string)x.Attribute("Id") == rId)?.Attribute("Target");
         }
 
         // a new relationship for each target set, so that links that shared one keep theirs
@@ -119,7 +124,7 @@ namespace Microsoft.Office.Interop.Word
             foreach (var el in content.SelectMany(c => c.DescendantsAndSelf(W + "hyperlink")).Where(x => x.Attribute(R + "id") != null))
             {
                 var rId = (string)el.Attribute(R + "id");
-                var target = (string)sourceRels?.Elements().FirstOrDefault(x => (string)x.Attribute("Id") == rId)?.Attribute("Target");
+                var target = TargetOf(sourceRels, rId);
                 if (target != null)
                 {
                     el.SetAttributeValue(R + "id", AddHyperlinkTarget(target));
