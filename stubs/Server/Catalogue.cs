@@ -19,7 +19,8 @@ namespace MiviVan.StandIn
         public DateTime? EditDate { get; set; }
         public List<CatalogueEntry> Entries { get; set; }
 
-        public string Url => "https://base.docs.example/" + Numb;
+        // the document's address in the base version, or in the local version at the user's address
+        public string UrlAt(string local) => local == null ? "https://base.docs.example/" + Numb : local + "/#/document/" + Numb;
     }
 
     public class CatalogueEntry
@@ -32,8 +33,8 @@ namespace MiviVan.StandIn
         public CatalogueDocument Document { get; set; }
 
         public string Id => Document.Numb + "." + Entry;
-        public string Url => Document.Url + "/entry/" + Entry;
-        public string LinkUrl => Url + "?uuid=" + Id;
+        public string UrlAt(string local) => Document.UrlAt(local) + "/entry/" + Entry;
+        public string LinkUrlAt(string local) => UrlAt(local) + "?uuid=" + Id;
     }
 
     public class SearchLink
@@ -78,9 +79,10 @@ namespace MiviVan.StandIn
 
         /// <summary>
         /// The sent flat-OPC document with each phrase that names a catalogue document wrapped in a hyperlink
-        /// to it, and a phrase that names several wrapped in a search link.
+        /// to it (in the local version when local, the user's address, is given), and a phrase that names several
+        /// wrapped in a search link.
         /// </summary>
-        public string Link(string flatXml)
+        public string Link(string flatXml, string local)
         {
             var package = XDocument.Parse(flatXml);
             var rels = package.Root.Elements(Pkg + "part")
@@ -99,12 +101,12 @@ namespace MiviVan.StandIn
                 .ToList();
             foreach (var run in runs)
             {
-                LinkRun(run, rels);
+                LinkRun(run, rels, local);
             }
             return package.ToString(SaveOptions.DisableFormatting);
         }
 
-        private void LinkRun(XElement run, XElement rels)
+        private void LinkRun(XElement run, XElement rels, string local)
         {
             string text = string.Concat(run.Elements(W + "t").Select(t => t.Value));
             var found = _phrases.Keys
@@ -122,23 +124,23 @@ namespace MiviVan.StandIn
                 nodes.Add(Run(run, text.Substring(0, found.Pos)));
             }
             nodes.Add(new XElement(W + "hyperlink",
-                new XAttribute(R + "id", AddRelationship(rels, Target(found.Phrase))),
+                new XAttribute(R + "id", AddRelationship(rels, Target(found.Phrase, local))),
                 Run(run, found.Phrase)));
             string rest = text.Substring(found.Pos + found.Phrase.Length);
             XElement restRun = rest.Length > 0 ? Run(run, rest) : null;
             run.ReplaceWith(nodes, restRun);
             if (restRun != null)
             {
-                LinkRun(restRun, rels);
+                LinkRun(restRun, rels, local);
             }
         }
 
-        private string Target(string phrase)
+        private string Target(string phrase, string local)
         {
             var candidates = _phrases[phrase];
             if (candidates.Count == 1)
             {
-                return candidates[0].LinkUrl;
+                return candidates[0].LinkUrlAt(local);
             }
             string uuid = Guid.NewGuid().ToString();
             var link = new SearchLink

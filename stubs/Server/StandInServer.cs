@@ -147,18 +147,18 @@ namespace MiviVan.StandIn
                 case "POST /api/plugin/analysing":
                 case "POST /api/private/plugin/analysing":
                 case "POST /api/private/plugin/verification":
-                    return StartJob(JObject.Parse(body), path.EndsWith("verification"));
+                    return StartJob(JObject.Parse(body), path.EndsWith("verification"), LocalAddress(session));
                 case "POST /api/plugin/documents":
-                    return DocumentsAnswer(body, null);
+                    return DocumentsAnswer(body, null, LocalAddress(session));
                 case "POST /api/private/plugin/documents":
                     if (!_jobs.TryGetValue(int.Parse(request.QueryString["verificationId"]), out var verification) || !verification.Verification)
                     {
                         status = 404;
                         return "{\"error\":\"no such verification\"}";
                     }
-                    return DocumentsAnswer(body, verification.DateFrom);
+                    return DocumentsAnswer(body, verification.DateFrom, LocalAddress(session));
                 case "POST /api/private/plugin/links":
-                    return LinksAnswer(body);
+                    return LinksAnswer(body, LocalAddress(session));
                 case "GET /api/private/plugin/settings":
                     return SettingsAnswer();
                 case "POST /api/private/plugin/settings/update":
@@ -194,13 +194,20 @@ namespace MiviVan.StandIn
             return "{\"error\":\"not found\"}";
         }
 
-        private string StartJob(JObject request, bool verification)
+        // the signed-in user's address when the local version is chosen with one, else null (the base version)
+        private string LocalAddress(Session session)
+        {
+            string baseUrl = (string)_linksVersion["baseUrl"];
+            return session != null && (string)_linksVersion["type"] == "localDomain" && !string.IsNullOrWhiteSpace(baseUrl) ? baseUrl : null;
+        }
+
+        private string StartJob(JObject request, bool verification, string local)
         {
             int id = _jobs.Count + 1;
             string content = (string)request["content"];
             _jobs[id] = new Job
             {
-                Content = Task.Run(() => _catalogue.Link(content)),
+                Content = Task.Run(() => _catalogue.Link(content, local)),
                 DateFrom = DateTime.Parse((string)request["dateFrom"]),
                 Verification = verification
             };
@@ -223,7 +230,7 @@ namespace MiviVan.StandIn
         }
 
         // uuids or ids, {numb}.{entry} or {numb}: the documents they name with the entries asked for
-        private string DocumentsAnswer(string body, DateTime? verifiedFrom)
+        private string DocumentsAnswer(string body, DateTime? verifiedFrom, string local)
         {
             var asked = JArray.Parse(body).Select(x => (string)x).ToList();
             var data = new JArray();
@@ -238,13 +245,13 @@ namespace MiviVan.StandIn
                 var json = new JObject
                 {
                     ["Id"] = document.Numb,
-                    ["Url"] = document.Url,
+                    ["Url"] = document.UrlAt(local),
                     ["Title"] = document.Title,
                     ["Status"] = document.Status,
                     ["EffectiveDate"] = document.EffectiveDate,
                     ["ExpireDate"] = document.ExpireDate,
                     ["EditDate"] = document.EditDate,
-                    ["Entries"] = new JArray(entries.Select(e => new JObject { ["Id"] = e.Id, ["Url"] = e.Url, ["Title"] = e.Title }))
+                    ["Entries"] = new JArray(entries.Select(e => new JObject { ["Id"] = e.Id, ["Url"] = e.UrlAt(local), ["Title"] = e.Title }))
                 };
                 if (verifiedFrom.HasValue)
                 {
@@ -253,7 +260,7 @@ namespace MiviVan.StandIn
                     {
                         ["type"] = document.ExpireDate < DateTime.Now ? "EXPIRED" : "ACTIVE",
                         ["title"] = document.Status,
-                        ["urls"] = new JArray(new JObject { ["url"] = document.Url, ["title"] = document.Title })
+                        ["urls"] = new JArray(new JObject { ["url"] = document.UrlAt(local), ["title"] = document.Title })
                     };
                 }
                 data.Add(json);
@@ -261,7 +268,7 @@ namespace MiviVan.StandIn
             return new JObject { ["Data"] = data }.ToString();
         }
 
-        private string LinksAnswer(string body)
+        private string LinksAnswer(string body, string local)
         {
             var items = new JArray();
             lock (_catalogue.SearchLinks)
@@ -275,7 +282,7 @@ namespace MiviVan.StandIn
                             ["Id"] = uuid,
                             ["Url"] = link.Url,
                             ["Text"] = link.Phrase,
-                            ["Documents"] = new JArray(link.Candidates.Select(c => new JObject { ["Id"] = c.Id, ["Url"] = c.LinkUrl, ["Title"] = c.Document.Title }))
+                            ["Documents"] = new JArray(link.Candidates.Select(c => new JObject { ["Id"] = c.Id, ["Url"] = c.LinkUrlAt(local), ["Title"] = c.Document.Title }))
                         });
                     }
                 }

@@ -150,6 +150,32 @@ namespace MiviVan.Tests
         }
 
         [Fact]
+        public async Task PutLinksInTheLocalVersionWritesLinksOnTheUsersAddressAndCountsThemAsInTheBaseVersion()
+        {
+            var document = TestWord.Open("plain.xml");
+            await SignIn();
+            var api = new ApiClient();
+            await api.SetLinkVersion(LinkVersionType.Local, "http://garant.local");
+            try
+            {
+                await _proc.GetSettings(true);
+
+                var result = await api.GetResult(document.Content.WordOpenXML, false, C.DefaultCheckDocsStartDate);
+                document.Content.Delete();
+                document.Content.InsertXML(result.data.content);
+                GV.DocBag = _proc.Process(result.data.content);
+
+                Assert.Equal("Проставлено 5 ссылок на 4 документа", GV.DocBag.SummaryText());
+                Assert.Equal(new[] { "1001.0", "1002.0", "1003.0", "1003.18", "1004.0" }, GV.DocBag.GetUuids().OrderBy(x => x));
+                Assert.Equal(5, document.Hyperlinks.Cast<Hyperlink>().Count(h => h.JalrelixLink().StartsWith("http://garant.local/#/document/")));
+            }
+            finally
+            {
+                await api.SetLinkVersion(LinkVersionType.Base, "");
+            }
+        }
+
+        [Fact]
         public async Task VerificationSendsItsDateFromAndAnswersTheLinkedDocument()
         {
             await SignIn();
