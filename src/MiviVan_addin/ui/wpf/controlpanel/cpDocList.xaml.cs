@@ -133,7 +133,7 @@ namespace MiviVan
                 }
                 foreach (var e2 in doc.Entries)
                 {
-                    WordUtils.DeleteHyperlink(e2.Url, 1);
+                    WordUtils.DeleteHyperlink(e2.Url, -1);
                 }
                 ((DocListViewModel)DataContext).DocList.Remove(doc);
             }
