@@ -132,6 +132,7 @@ namespace MiviVan.StandIn
         {
             string path = request.Url.AbsolutePath;
             var session = SessionOf(request);
+            string local = LocalAddress(session);
             if (path.StartsWith("/api/private/") && session == null)
             {
                 status = 401;
@@ -147,18 +148,18 @@ namespace MiviVan.StandIn
                 case "POST /api/plugin/analysing":
                 case "POST /api/private/plugin/analysing":
                 case "POST /api/private/plugin/verification":
-                    return StartJob(JObject.Parse(body), path.EndsWith("verification"), LocalAddress(session));
+                    return StartJob(JObject.Parse(body), path.EndsWith("verification"), local);
                 case "POST /api/plugin/documents":
-                    return DocumentsAnswer(body, null, LocalAddress(session));
+                    return DocumentsAnswer(body, null, local);
                 case "POST /api/private/plugin/documents":
                     if (!_jobs.TryGetValue(int.Parse(request.QueryString["verificationId"]), out var verification) || !verification.Verification)
                     {
                         status = 404;
                         return "{\"error\":\"no such verification\"}";
                     }
-                    return DocumentsAnswer(body, verification.DateFrom, LocalAddress(session));
+                    return DocumentsAnswer(body, verification.DateFrom, local);
                 case "POST /api/private/plugin/links":
-                    return LinksAnswer(body, LocalAddress(session));
+                    return LinksAnswer(body, local);
                 case "GET /api/private/plugin/settings":
                     return SettingsAnswer();
                 case "POST /api/private/plugin/settings/update":
