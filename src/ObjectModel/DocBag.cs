@@ -177,10 +177,7 @@ namespace MiviVan.ObjectModel
             }
             foreach (var item in listrem)
             {
-                foreach (var item2 in Relationships.Elements())
-                {
-                    item2.Remove();
-                }
+                item.Remove();
             }
             foreach (var item in Relationships)
             {

@@ -92,7 +92,7 @@ namespace MiviVan
             {
                 if (cbReputLinks.IsChecked == true)
 	            {
-                    PutLinks();
+                    await PutLinks();
 	            }
                 else
 	            {
@@ -105,7 +105,7 @@ namespace MiviVan
                 _ = MessageBox.Show(ex.Message, "Ошибка при сохранении настроек", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
-        private async void PutLinks()
+        private async System.Threading.Tasks.Task PutLinks()
         {
             Receive(ProgramFunction.PutLinksStart);
             System.Windows.Forms.Application.DoEvents();
@@ -130,7 +130,15 @@ namespace MiviVan
             Range docRange = currentDocument.Content;
             object missing = Type.Missing;
             docRange.Delete(ref missing, ref missing);
-            docRange.InsertXML(jalrelixResponse.data.content, ref missing);
+            try
+            {
+                docRange.InsertXML(jalrelixResponse.data.content, ref missing);
+            }
+            catch
+            {
+                docRange.InsertXML(docData, ref missing); //возвращаем исходный текст
+                throw;
+            }
 
             System.Windows.Forms.Application.DoEvents();
             JalrelixProc jalrelixProc = new JalrelixProc();

@@ -121,7 +121,15 @@ namespace MiviVan
 //удаление и вставка
                 var range=doc.Content;
 				range.Delete();
-				range.InsertXML(response.data.content);
+				try
+				{
+					range.InsertXML(response.data.content);
+				}
+				catch
+				{
+					range.InsertXML(xmlTxt); //возвращаем исходный текст
+					throw;
+				}
                 if (newDocList)
                 {
                     GV.DocList.FillInfo();

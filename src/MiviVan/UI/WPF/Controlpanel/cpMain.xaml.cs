@@ -82,7 +82,15 @@ namespace MiviVan
 
                 Range curRange = act_doc.Content;
                 curRange.Delete();
-                curRange.InsertXML(jalrelixResult.data.content);
+                try
+                {
+                    curRange.InsertXML(jalrelixResult.data.content);
+                }
+                catch
+                {
+                    curRange.InsertXML(strContent); //возвращаем исходный текст
+                    throw;
+                }
                 System.Windows.Forms.Application.DoEvents();
 
                 JalrelixProc jalrelixProc = new JalrelixProc();
