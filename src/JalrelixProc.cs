@@ -127,7 +127,7 @@ namespace MiviVan.Processors
                 UseShellExecute = true
             };
             System.Diagnostics.Process.Start(sStartInfo);
-            var cont = GetAuthCode(uuid);
+            var cont = await Task.Run(() => GetAuthCode(uuid));
             if(cont == null)
             {
                 return null;
@@ -208,7 +208,7 @@ namespace MiviVan.Processors
 
             P.SetTokenInfo(text); //accesstoken..
 
-            File.WriteAllText(P.tokensfile, text);
+            P.WriteProtected(P.tokensfile, text);
 
             var obj = JsonConvert.DeserializeObject<JalrelixResp>(text);
             return obj.access_token;
@@ -235,7 +235,7 @@ namespace MiviVan.Processors
             var encoded = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(toencode));
             var auth = "Basic " + encoded;
             var text = await WebHandler.StringFromPost(uri, data, auth);
-            File.WriteAllText(P.tokensfile, text);
+            P.WriteProtected(P.tokensfile, text);
             P.SetTokenInfo(text);
             var obj = JsonConvert.DeserializeObject<JalrelixResp>(text);
             return obj.access_token;

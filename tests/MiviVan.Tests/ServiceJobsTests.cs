@@ -43,6 +43,7 @@ namespace MiviVan.Tests
 
     public class ServiceJobsTests : IClassFixture<ServerFixture>
     {
+        private const string AuthInfoFile = "C:\\ProgramData\\Jalrelix\\AuthInfo.json";
         private readonly StandInServer _server;
         private readonly JalrelixProc _proc = new JalrelixProc();
 
@@ -73,7 +74,12 @@ namespace MiviVan.Tests
         public async Task SignInStoresTheUserUnpaidUntilBoughtAndSignsInAgainByRefreshToken()
         {
             var code = await SignIn();
+            string accessToken = P.GetAccessToken();
 
+            Assert.DoesNotContain(code, File.ReadAllText(AuthInfoFile));
+            Assert.DoesNotContain(accessToken, File.ReadAllText(P.tokensfile));
+            P.GetUserInfo();
+            Assert.Equal(accessToken, P.GetAccessToken());
             Assert.True(P.IsLogged());
             Assert.Equal(StandInServer.Email, P.Userinfo.GetEmail());
             Assert.False(P.IsPremium());
@@ -84,6 +90,17 @@ namespace MiviVan.Tests
 
             Assert.True(P.IsPremium());
             Assert.Contains("\"LINK_SWITCHER\"", await _proc.GetSettings(false));
+        }
+
+        [Fact]
+        public void TokensKeptBeforeTheyWereEncryptedAreStillRead()
+        {
+            File.WriteAllText(P.tokensfile, "{\"access_token\":\"a1\",\"refresh_token\":\"r1\"}");
+
+            P.GetUserInfo();
+
+            Assert.Equal("a1", P.GetAccessToken());
+            Assert.Equal("r1", P.GetRefreshToken());
         }
 
         [Fact]
@@ -124,6 +141,7 @@ namespace MiviVan.Tests
 
             Assert.False(P.IsLogged());
             Assert.False(File.Exists(P.tokensfile));
+            Assert.False(File.Exists(AuthInfoFile));
         }
 
         [Theory]

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using System;
 using System.IO;
 using System.Security.Cryptography;
+using System.Text;
 
 namespace MiviVan.State  //persistent
 {
@@ -48,13 +49,17 @@ namespace MiviVan.State  //persistent
             {
                 File.Delete(tokensfile);
             }
+            if (File.Exists(authinfofile))
+            {
+                File.Delete(authinfofile);
+            }
         }
 
         internal static UserInfo GetUserInfo()
         {
             if (File.Exists(tokensfile))
             {
-                _tokeninfo = JsonConvert.DeserializeObject<JalrelixResp>(File.ReadAllText(tokensfile));
+                _tokeninfo = JsonConvert.DeserializeObject<JalrelixResp>(ReadProtected(tokensfile));
             }
             if (File.Exists(userinfofile))
             {
@@ -78,12 +83,31 @@ namespace MiviVan.State  //persistent
         internal static void StoreAuthInfo(JalrelixResp resp)
         {
             string userinfo = JsonConvert.SerializeObject(resp);
-            File.WriteAllText(authinfofile, userinfo);
+            WriteProtected(authinfofile, userinfo);
         }
 
         internal static JalrelixResp GetAuthInfo()
         {
-            return JsonConvert.DeserializeObject<JalrelixResp>(File.ReadAllText(authinfofile));
+            return JsonConvert.DeserializeObject<JalrelixResp>(ReadProtected(authinfofile));
+        }
+
+        // коды и токены в общей папке читает только текущий пользователь Windows (DPAPI)
+        internal static void WriteProtected(string path, string text)
+        {
+            File.WriteAllBytes(path, ProtectedData.Protect(Encoding.UTF8.GetBytes(text), null, DataProtectionScope.CurrentUser));
+        }
+
+        private static string ReadProtected(string path)
+        {
+            byte[] data = File.ReadAllBytes(path);
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(data, null, DataProtectionScope.CurrentUser));
+            }
+            catch (CryptographicException)
+            {
+                return File.ReadAllText(path); //записан до шифрования
+            }
         }
 
         internal static string GetRefreshToken()
@@ -93,7 +117,7 @@ namespace MiviVan.State  //persistent
                 return null;
             }
 
-            string tokens = File.ReadAllText(tokensfile);
+            string tokens = ReadProtected(tokensfile);
             try
             {
                 return JsonConvert.DeserializeObject<JalrelixResp>(tokens).refresh_token;
