@@ -56,6 +56,9 @@ namespace MiviVan.StandIn
 
         public List<string> Events { get; } = new List<string>();
 
+        // how long an analysing or verification job stays active, as the real service's do
+        public TimeSpan JobTime { get; set; }
+
         public void Start()
         {
             _listener.Start();
@@ -206,9 +209,14 @@ namespace MiviVan.StandIn
         {
             int id = _jobs.Count + 1;
             string content = (string)request["content"];
+            var jobTime = JobTime;
             _jobs[id] = new Job
             {
-                Content = Task.Run(() => _catalogue.Link(content, local)),
+                Content = Task.Run(async () =>
+                {
+                    await Task.Delay(jobTime);
+                    return _catalogue.Link(content, local);
+                }),
                 DateFrom = DateTime.Parse((string)request["dateFrom"]),
                 Verification = verification
             };

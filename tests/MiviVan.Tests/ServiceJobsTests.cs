@@ -22,11 +22,7 @@ namespace MiviVan.Tests
     {
         public ServerFixture()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Server = new StandInServer(port);
+            Server = new StandInServer(FreePort());
             Server.Start();
             Environment.SetEnvironmentVariable("MIVIVAN_API_URL", Server.Url + "/api");
             Environment.SetEnvironmentVariable("MIVIVAN_PLUGIN_URL", Server.Url);
@@ -34,6 +30,16 @@ namespace MiviVan.Tests
         }
 
         public StandInServer Server { get; }
+
+        // a port of 127.0.0.1 that nothing listens on
+        internal static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
 
         public void Dispose()
         {
@@ -194,6 +200,26 @@ namespace MiviVan.Tests
         }
 
         [Fact]
+        public void PutLinksWaitsForTheServiceWithoutHoldingWordsThread()
+        {
+            var document = TestWord.Open("plain.xml");
+            var ui = new UiThread();
+            JalrelixResponse result = null;
+            _server.JobTime = TimeSpan.FromSeconds(2.5);
+            try
+            {
+                ui.Run(async () => result = await new ApiClient().GetResult(document.Content.WordOpenXML, false, C.DefaultCheckDocsStartDate));
+            }
+            finally
+            {
+                _server.JobTime = TimeSpan.Zero;
+            }
+
+            Assert.Equal(4, _proc.Process(result.data.content).GetDistinct());
+            Assert.True(ui.LongestStep < TimeSpan.FromSeconds(1), "Word's thread was held for " + ui.LongestStep);
+        }
+
+        [Fact]
         public async Task VerificationSendsItsDateFromAndAnswersTheLinkedDocument()
         {
             await SignIn();
@@ -216,6 +242,16 @@ namespace MiviVan.Tests
                 Thread.Sleep(100);
             }
             Assert.Contains("LINK_CLARIFIED", _server.Events);
+        }
+
+        [Fact]
+        public void SendAnalyticWithoutTheNetworkLeavesWordRunning()
+        {
+            Environment.SetEnvironmentVariable("MIVIVAN_API_URL", "http://127.0.0.1:" + ServerFixture.FreePort() + "/api");
+            var api = new ApiClient();
+            Environment.SetEnvironmentVariable("MIVIVAN_API_URL", _server.Url + "/api");
+
+            new UiThread().Run(() => api.SendAnalytic("LINK_CLARIFIED"));
         }
     }
 }

@@ -66,7 +66,7 @@ namespace MiviVan.Processors
 
             while (jalrelixResponse.active && !jalrelixResponse.haserror)
             {
-                Thread.Sleep(_retryintervalMs);
+                await Task.Delay(_retryintervalMs);
                 if ((DateTime.Now - start).TotalSeconds > _maxwaittimeSec)
                 {
                     jalrelixResponse.Error = "Истекло время ожидания API. ";
@@ -134,8 +134,15 @@ namespace MiviVan.Processors
             {
                 headers.Add("Authorization", $"Bearer {accesstoken}");
             }
-            string result = await WebHandler.PostText(url, json, headers, "application/json");
-            _logger.Info(url + " : " + json + " : " + result);
+            try
+            {
+                string result = await WebHandler.PostText(url, json, headers, "application/json");
+                _logger.Info(url + " : " + json + " : " + result);
+            }
+            catch (Exception e)
+            {
+                _logger.Error("SendAnalytic", e);
+            }
         }
 
         internal async Task<DocList> GetDocList(DocBag docBag)
