@@ -106,7 +106,7 @@ namespace MiviVan.State  //persistent
             }
             catch (CryptographicException)
             {
-                return File.ReadAllText(path); //записан до шифрования
+                return Encoding.UTF8.GetString(data); //записан до шифрования
             }
         }
 
