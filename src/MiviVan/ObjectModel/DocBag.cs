@@ -46,8 +46,7 @@ namespace MiviVan.ObjectModel
             {
                 return _distinct;
             }
-            var hset = GetNumbs();
-            _distinct = hset.Count;
+            _distinct = GetNumbs().Count;
             return _distinct;
         }
 
@@ -56,8 +55,7 @@ namespace MiviVan.ObjectModel
             var hset = new HashSet<string>();
             foreach (var s in _links)
             {
-                var nm = GetNumb(s);
-                hset.Add(nm);
+                hset.Add(GetNumb(s));
             }
             return hset;
         }
@@ -125,12 +123,11 @@ namespace MiviVan.ObjectModel
         internal string SummaryText()
         {
             var cnt = GetDistinct();
-            var str = String.Format("Проставлено {0} {1} на {2} {3}",
+            return String.Format("Проставлено {0} {1} на {2} {3}",
                 _links.Count,
                 LingvoUtils.GenitiveSsylka(_links.Count),
                 cnt,
-                LingvoUtils.GenitiveMaskuline("документ", cnt));
-            return str;
+                LingvoUtils.GenitiveMasculine("документ", cnt));
         }
 
         internal List<string> GetUuids()
@@ -183,10 +180,9 @@ namespace MiviVan.ObjectModel
             {
                 if (item != null)
                 {
-                    var rel = item;
-                    if (rel.Attribute("Target") != null)
+                    if (item.Attribute("Target") != null)
                     {
-                        var str = rel.Attribute("Target").Value;
+                        var str = item.Attribute("Target").Value;
                         hset.Add(str);
                         bool needadd = true;
                         var settings = GV.UserSettings;

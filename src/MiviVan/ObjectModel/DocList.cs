@@ -17,9 +17,7 @@ namespace MiviVan.ObjectModel
         internal void FillInfo()
         {
             var doclinks = WordUtils.GetLinkTexts();
-            var out1 = HyperlinkInfo.ListToText(doclinks);
-            string fn = "C:\\ProgramData\\Jalrelix\\linktexts.txt";
-            File.WriteAllText(fn, out1);
+            File.WriteAllText("C:\\ProgramData\\Jalrelix\\linktexts.txt", HyperlinkInfo.ListToText(doclinks));
 
             foreach (var sl in Data)
             {

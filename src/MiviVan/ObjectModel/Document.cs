@@ -96,11 +96,11 @@ namespace MiviVan.ObjectModel
             to.Changed = from.Changed;
             to.StatusInfo = from.StatusInfo;
             to.SetChangedColors();
-            foreach (var docto in to.Entries)
+            foreach (var entryTo in to.Entries)
             {
-                var docfrom = from.Entries.FirstOrDefault(x => x.Id == docto.Id);
-                if (docfrom != null)
-                    Entry.EnrichVer(docto, docfrom);
+                var entryFrom = from.Entries.FirstOrDefault(x => x.Id == entryTo.Id);
+                if (entryFrom != null)
+                    Entry.EnrichVer(entryTo, entryFrom);
             }
         }
 
@@ -149,19 +149,19 @@ namespace MiviVan.ObjectModel
             get
             {
                 string numb = Id.GetNumb();
-                int s1 = GV.DocBag.GetLinkCount(numb);
+                int linkCount = GV.DocBag.GetLinkCount(numb);
                 int count = Entries.Count;
 
-                string lkt = LingvoUtils.GenitiveSsylka(s1);
-                if(s1==0)
+                string linkWord = LingvoUtils.GenitiveSsylka(linkCount);
+                if(linkCount==0)
                 {
                     if(count == 1)
                     {
-                        s1 = 1;
+                        linkCount = 1;
                     }
                 }
-                string txt = LingvoUtils.GenitiveMaskuline("фрагмент", count);
-                return $"{s1} {lkt} на {count} {txt}";
+                string fragmentWord = LingvoUtils.GenitiveMasculine("фрагмент", count);
+                return $"{linkCount} {linkWord} на {count} {fragmentWord}";
             }
         }
 

@@ -66,10 +66,10 @@ namespace MiviVan.ObjectModel
         [JsonIgnore]
         public int CurrentNum { get => _currentNum; set => _currentNum = value; }
 
-        internal static void EnrichVer(Entry docto, Entry docfrom)
+        internal static void EnrichVer(Entry to, Entry from)
         {
-            docto.Changed = docfrom.Changed;
-            docto.StatusInfo = docfrom.StatusInfo;
+            to.Changed = from.Changed;
+            to.StatusInfo = from.StatusInfo;
         }
 
         internal void SetText(List<HyperlinkInfo> linktexts)

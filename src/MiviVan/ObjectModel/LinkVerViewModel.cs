@@ -1,4 +1,3 @@
-using MiviVan.ObjectModel;
 using MiviVan.Utils;
 using System;
 using System.Collections.ObjectModel;
@@ -129,12 +128,12 @@ namespace MiviVan.ObjectModel
 
         internal static LinkVerViewModel FromBag(LinkVerBag linkVerBag)
         {
-            LinkVerViewModel docListViewModel = new LinkVerViewModel();
+            LinkVerViewModel linkVerViewModel = new LinkVerViewModel();
             foreach (var item in linkVerBag.Items)
             {
-                docListViewModel.DocList.Add(item);
+                linkVerViewModel.DocList.Add(item);
             }
-            return docListViewModel;
+            return linkVerViewModel;
         }
 
         public string SearchText

@@ -38,27 +38,25 @@ namespace MiviVan.Processors
             JalrelixRequest req = new JalrelixRequest(xml, datefrom);
             string serialized = JsonConvert.SerializeObject(req);
 
-            string path1 = path;
+            string postPath = path;
             if (!verify && !string.IsNullOrEmpty(accesstoken))
             {
-                path1 = "/private" + path1;
+                postPath = "/private" + postPath;
             }
 
-            string content = await WebHandler.PostText(_baseurl + path1, serialized, headers, "application/json");
-            JalrelixResponse jalrelixResponse;
-
+            string content = await WebHandler.PostText(_baseurl + postPath, serialized, headers, "application/json");
             if (verify)
             {
                 string body_txt = _baseurl + path + "\r\n" + content;
                 File.WriteAllText("C:\\ProgramData\\Jalrelix\\verif01.txt", body_txt);
             }
-            jalrelixResponse = JsonConvert.DeserializeObject<JalrelixResponse>(content);
+            JalrelixResponse jalrelixResponse = JsonConvert.DeserializeObject<JalrelixResponse>(content);
             if (!jalrelixResponse.active)
             {
                 return jalrelixResponse;
             }
 
-            content = await WebHandler.StringFromGet(_baseurl + path + "/" + jalrelixResponse.id.ToString(), headers);
+            content = await WebHandler.StringFromGet(_baseurl + path + "/" + jalrelixResponse.id, headers);
             jalrelixResponse = JsonConvert.DeserializeObject<JalrelixResponse>(content);
             int respid = jalrelixResponse.id;
             DateTime start = DateTime.Now;
@@ -72,18 +70,18 @@ namespace MiviVan.Processors
                     return jalrelixResponse;
                 }
 
-                content = await WebHandler.StringFromGet(_baseurl + path + "/" + jalrelixResponse.id.ToString(), headers);
+                content = await WebHandler.StringFromGet(_baseurl + path + "/" + jalrelixResponse.id, headers);
                 jalrelixResponse = JsonConvert.DeserializeObject<JalrelixResponse>(content);
             }
             if (!jalrelixResponse.active && !jalrelixResponse.haserror)
             {
-                string path2 = path;
+                string resultPath = path;
                 if (!verify && !string.IsNullOrEmpty(accesstoken))
                 {
-                    path2 = "/private" + path2;
+                    resultPath = "/private" + resultPath;
                 }
 
-                content = await WebHandler.StringFromGet(_baseurl + path2 + $"/{jalrelixResponse.id}/result", headers);
+                content = await WebHandler.StringFromGet(_baseurl + resultPath + $"/{jalrelixResponse.id}/result", headers);
                 jalrelixResponse = JsonConvert.DeserializeObject<JalrelixResponse>(content);
 
             }
@@ -124,7 +122,7 @@ namespace MiviVan.Processors
 
         internal async void SendAnalytic(string eventname)
         {
-            string url = _baseurl + $"/plugin/events";
+            string url = _baseurl + "/plugin/events";
             string json = "{  \"type\": \"" + eventname + "\",  \"data\": {}  }";
             Dictionary<string, string> headers = new Dictionary<string, string>();
             headers.Add("X-Plugin-Type", "vsto");
@@ -161,7 +159,7 @@ namespace MiviVan.Processors
             {
                 headers.Add("Authorization", $"Bearer {accesstoken}");
             }
-            string content = await WebHandler.PostText(_baseurl + $"/plugin/documents", json, headers, "application/json");
+            string content = await WebHandler.PostText(_baseurl + "/plugin/documents", json, headers, "application/json");
             File.WriteAllText("C:\\ProgramData\\Jalrelix\\doclist.json", content);
             DocList docList = JsonConvert.DeserializeObject<DocList>(content);
             docList.SetColors();
@@ -179,7 +177,7 @@ namespace MiviVan.Processors
             {
                 headers.Add("Authorization", $"Bearer {accesstoken}");
             }
-            string content = await WebHandler.PostText(_baseurl + $"/private/plugin/links", json, headers, "application/json");
+            string content = await WebHandler.PostText(_baseurl + "/private/plugin/links", json, headers, "application/json");
             File.WriteAllText("C:\\ProgramData\\Jalrelix\\linkverbag.json", content);
             LinkVerBag linkverbag = JsonConvert.DeserializeObject<LinkVerBag>(content);
             return linkverbag;

@@ -103,13 +103,11 @@ namespace MiviVan.Processors
             {
                 foreach (XNode node in el.Nodes())
                 {
-                    if (node is XElement)
+                    if (node is XElement rel)
                     {
-                        var rel = (node as XElement);
                         if (rel.Attribute("Target") != null)
                         {
-                            string str = rel.Attribute("Target").Value;
-                            links.Add(str);
+                            links.Add(rel.Attribute("Target").Value);
                         }
                     }
                 }
@@ -127,14 +125,14 @@ namespace MiviVan.Processors
                 UseShellExecute = true
             };
             System.Diagnostics.Process.Start(sStartInfo);
-            var cont = await Task.Run(() => GetAuthCode(uuid));
-            if(cont == null)
+            var authResponse = await Task.Run(() => GetAuthCode(uuid));
+            if(authResponse == null)
             {
                 return null;
             }
-            cont.State = uuid; //code and uuid from response is different
-            P.StoreAuthInfo(cont);
-            var res = await Authorize(cont.code, codeVerifier);
+            authResponse.State = uuid; //code and uuid from response is different
+            P.StoreAuthInfo(authResponse);
+            var res = await Authorize(authResponse.code, codeVerifier);
             GetSettings(true);    //no need to wait, set local
             return res;
         }
@@ -168,14 +166,14 @@ namespace MiviVan.Processors
 
         public async Task Logout()
         {
-            if (P.GetId_token() == null)
+            if (P.GetIdToken() == null)
             {
                 return;
             }
             var authcode = P.GetAuthInfo().code;
             var state = P.GetAuthInfo().State ?? Guid.NewGuid().ToString().Replace("-", ""); //code and uuid from response is different
             var clientid = P.Userinfo.aud.FirstOrDefault();
-            var uri = $"{C.AuthUrl}/oauth2/sessions/logout?token={authcode}&client_id={clientid}&token_type_hint=refresh_token&ui_locales=ru+en+en-GB+en-US&id_token_hint={P.GetId_token()}&state={state}";
+            var uri = $"{C.AuthUrl}/oauth2/sessions/logout?token={authcode}&client_id={clientid}&token_type_hint=refresh_token&ui_locales=ru+en+en-GB+en-US&id_token_hint={P.GetIdToken()}&state={state}";
 
             var headers = new Dictionary<string, string>();
 

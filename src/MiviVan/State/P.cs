@@ -33,8 +33,7 @@ namespace MiviVan.State  //persistent
 
         internal static bool IsPremium()
         {
-            bool result = "premium" == _userInfo?.GetTariff();
-            return result;
+            return "premium" == _userInfo?.GetTariff();
         }
 
         internal static void Logout()
@@ -74,7 +73,7 @@ namespace MiviVan.State  //persistent
             return _tokeninfo?.access_token;
         }
 
-        internal static string GetId_token()
+        internal static string GetIdToken()
         {
             return _tokeninfo?.id_token;
         }
@@ -82,8 +81,8 @@ namespace MiviVan.State  //persistent
 
         internal static void StoreAuthInfo(JalrelixResp resp)
         {
-            string userinfo = JsonConvert.SerializeObject(resp);
-            WriteProtected(authinfofile, userinfo);
+            string authinfo = JsonConvert.SerializeObject(resp);
+            WriteProtected(authinfofile, authinfo);
         }
 
         internal static JalrelixResp GetAuthInfo()

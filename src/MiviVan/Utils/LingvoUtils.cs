@@ -10,7 +10,7 @@ namespace MiviVan.Utils
             return ByCount(count, "ссылка", "ссылки", "ссылок");
         }
 
-        internal static string GenitiveMaskuline(string word, int count)
+        internal static string GenitiveMasculine(string word, int count)
         {
             return ByCount(count, word, word + "а", word + "ов");
         }

@@ -46,7 +46,7 @@ namespace MiviVan
             System.IO.File.WriteAllText($"{PathToSave}", _docBag.GetString());
 
             var count = _docBag.GetDistinct();
-            lblSummaryAdditional.Text = $"Проверено {count} {Utils.LingvoUtils.GenitiveMaskuline("документ",count)}";
+            lblSummaryAdditional.Text = $"Проверено {count} {Utils.LingvoUtils.GenitiveMasculine("документ",count)}";
         }
 
         private void BtnContinueWithoutAuth_Click(object sender, RoutedEventArgs e)
