@@ -59,7 +59,6 @@ namespace MiviVan
 
         private void ToggleButton_Checked(object sender, RoutedEventArgs e)
         {
-            var check=(System.Windows.Controls.Primitives.ToggleButton)sender;
             foreach (var el in wpToggleButtons.Children)
             {
                 var t = el as System.Windows.Controls.Primitives.ToggleButton;

@@ -42,8 +42,7 @@ namespace MiviVan
         {
             _docBag = GV.DocVerBag;
            
-            string PathToSave = "C:\\ProgramData\\Jalrelix\\DocVerBag.json";
-            System.IO.File.WriteAllText($"{PathToSave}", _docBag.GetString());
+            File.WriteAllText("C:\\ProgramData\\Jalrelix\\DocVerBag.json", _docBag.GetString());
 
             var count = _docBag.GetDistinct();
             lblSummaryAdditional.Text = $"Проверено {count} {Utils.LingvoUtils.GenitiveMasculine("документ",count)}";

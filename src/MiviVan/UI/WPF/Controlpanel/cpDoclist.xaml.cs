@@ -89,7 +89,7 @@ namespace MiviVan
             }
             catch (Exception ex)
             {
-                _logger.Error($"cpDocList loaded", ex);
+                _logger.Error("cpDocList loaded", ex);
             }
         }
         private void TxtSearch_GotFocus(object sender, RoutedEventArgs e)
@@ -101,7 +101,7 @@ namespace MiviVan
             }
             catch (Exception ex)
             {
-                _logger.Error($"TxtSearch_GotFocus", ex);
+                _logger.Error("TxtSearch_GotFocus", ex);
             }
         }
         private void BtnShowFragments_Click(object sender, RoutedEventArgs e)
@@ -113,7 +113,7 @@ namespace MiviVan
             }
             catch (Exception ex)
             {
-                _logger.Error($"BtnShowFragments_Click", ex);
+                _logger.Error("BtnShowFragments_Click", ex);
             }
         }
 
@@ -131,15 +131,15 @@ namespace MiviVan
                     System.Windows.Forms.MessageBox.Show("Ссылки не найдены", "Ссылки на документ", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
                     return;
                 }
-                foreach (var e2 in doc.Entries)
+                foreach (var entry in doc.Entries)
                 {
-                    WordUtils.DeleteHyperlink(e2.Url, -1);
+                    WordUtils.DeleteHyperlink(entry.Url, -1);
                 }
                 ((DocListViewModel)DataContext).DocList.Remove(doc);
             }
             catch (Exception ex)
             {
-                _logger.Error($"BtnDeleteDocument_Click", ex);
+                _logger.Error("BtnDeleteDocument_Click", ex);
             }
         }
 
@@ -153,7 +153,7 @@ namespace MiviVan
             }
             catch (Exception ex)
             {
-                _logger.Error($"entryMouseDown", ex);
+                _logger.Error("entryMouseDown", ex);
             }
         }
 
@@ -176,7 +176,7 @@ namespace MiviVan
             }
             catch (Exception ex)
             {
-                _logger.Error($"BtnDeleteFragmentLink_Click", ex);
+                _logger.Error("BtnDeleteFragmentLink_Click", ex);
             }
         }
 
@@ -189,7 +189,7 @@ namespace MiviVan
             }
             catch (Exception ex)
             {
-                _logger.Error($"ImgNextEntry_MouseDown", ex);
+                _logger.Error("ImgNextEntry_MouseDown", ex);
             }
         }
 
@@ -202,7 +202,7 @@ namespace MiviVan
             }
             catch (Exception ex)
             {
-                _logger.Error($"ImgPrevEntry_MouseDown", ex);
+                _logger.Error("ImgPrevEntry_MouseDown", ex);
             }
         }
 
@@ -215,7 +215,7 @@ namespace MiviVan
             }
             catch (Exception ex)
             {
-                _logger.Error($"ImgPrevEntry_MouseDown", ex);
+                _logger.Error("ImgPrevEntry_MouseDown", ex);
             }
         }
 

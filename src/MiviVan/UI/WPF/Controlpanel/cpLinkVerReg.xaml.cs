@@ -40,7 +40,7 @@ namespace MiviVan
 
         private async void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            var proc = new global::MiviVan.Processors.JalrelixProc();
+            var proc = new JalrelixProc();
             try
             {
                 if (GV.LinkVerBag == null)
@@ -52,7 +52,7 @@ namespace MiviVan
                     var res = await api.GetLinkVerBag(uuids).ConfigureAwait(true);
                     if (res == null)
                     {
-                        _logger.Warn($"cpLinkVerReg: Ответ пустой Уточнение ссылок");
+                        _logger.Warn("cpLinkVerReg: Ответ пустой Уточнение ссылок");
                         return;
                     }
                     GV.LinkVerBag = res;
@@ -66,8 +66,8 @@ namespace MiviVan
                 }
                 if (this.DataContext == null)
                 {
-                    var temp = LinkVerViewModel.FromBag(GV.LinkVerBag);
-                    this.DataContext = temp;
+                    var viewModel = LinkVerViewModel.FromBag(GV.LinkVerBag);
+                    this.DataContext = viewModel;
                     txtSearch.Text = C.SearchPlaceholder;
                     if (GV.DocBag == null)
                     {
@@ -75,7 +75,7 @@ namespace MiviVan
                     }
                     _docBag = GV.DocBag;
                 
-                    if (temp.DocList?.Count == 0)
+                    if (viewModel.DocList?.Count == 0)
                     {
                         Receive(ObjectModel.ProgramFunction.JalrelixSearchHyperlinksDeleted);
                     }
@@ -83,7 +83,7 @@ namespace MiviVan
             }
             catch(Exception ex)
             {
-                _logger.Error($"cpLinkVerReg UserControl_Loaded", ex);
+                _logger.Error("cpLinkVerReg UserControl_Loaded", ex);
             }
         }
 
@@ -100,7 +100,7 @@ namespace MiviVan
             }
             catch (Exception x) 
             {
-                _logger.Error($"TxtSearch_GotFocus", x);
+                _logger.Error("TxtSearch_GotFocus", x);
             }
         }
 
@@ -116,7 +116,7 @@ namespace MiviVan
             }
             catch (Exception x)
             {
-                _logger.Error($"BtnShowFragments_Click", x);
+                _logger.Error("BtnShowFragments_Click", x);
             }
         }
 
@@ -126,11 +126,11 @@ namespace MiviVan
             {
                 var btn = (Button)sender;
                 var url = btn.Tag.ToString();
-                Utils.WordUtils.DeleteHyperlink(url, 1);
+                WordUtils.DeleteHyperlink(url, 1);
             }
             catch (Exception x)
             {
-                _logger.Error($"LinkVerReg.BtnDeleteDocument_Click", x);
+                _logger.Error("LinkVerReg.BtnDeleteDocument_Click", x);
             }
         }
 
@@ -138,14 +138,13 @@ namespace MiviVan
         {
             try
             {
-                var item =
-                    ((ObjectModel.Entry)((System.Windows.Controls.Border)sender).Tag);
+                var item = (Entry)((Border)sender).Tag;
 
                 WordUtils.SelectHyperlinkByUrl(item.Url, 1);
             }
             catch (Exception x)
             {
-                _logger.Error($"entryMouseDown", x);
+                _logger.Error("entryMouseDown", x);
             }
         }
 
@@ -195,7 +194,7 @@ namespace MiviVan
         {
             try
             {
-                var vm = ((LinkVerViewModel)this.DataContext);
+                var vm = (LinkVerViewModel)this.DataContext;
 
                 WordUtils.DeleteJalrelixSearchHyperlinks();
                 vm.DocList.Clear();
@@ -204,7 +203,7 @@ namespace MiviVan
             }
             catch (Exception x)
             {
-                _logger.Error($"ClearAll_Click", x);
+                _logger.Error("ClearAll_Click", x);
                 System.Windows.Forms.MessageBox.Show(x.Message, "Ошибка при очистке всех ссылок", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
             }
 
@@ -214,7 +213,7 @@ namespace MiviVan
         {
             try
             {
-                var vm = ((LinkVerViewModel)this.DataContext);
+                var vm = (LinkVerViewModel)this.DataContext;
 
                 var toRemove = new HashSet<DocChoise>();
                 var docIdsForUpd = new List<string>();
@@ -248,18 +247,17 @@ namespace MiviVan
                 var api = new ApiClient();
                 if (docIdsForUpd.Count > 0)
                 {
-                    var Docs = await api.GetDocList(docIdsForUpd).ConfigureAwait(true);
-                    Docs.FillInfo();
-                    GV.DocList.Data.AddRange(Docs.Data);
+                    var docs = await api.GetDocList(docIdsForUpd).ConfigureAwait(true);
+                    docs.FillInfo();
+                    GV.DocList.Data.AddRange(docs.Data);
                     GV.DocList.Sort();
-                    foreach(var d in Docs.Data)
+                    foreach(var d in docs.Data)
                     {
                         GV.DocBag.AddLink(d.Url);
                     }
                 }
 
 
-                api = new ApiClient();
                 api.SendAnalytic("LINK_CLARIFIED");
 
                 if (vm.DocList.Count == 0)
@@ -269,7 +267,7 @@ namespace MiviVan
             }
             catch (Exception x)
             {
-                _logger.Error($"BtnConfirmChoise_Click", x);
+                _logger.Error("BtnConfirmChoise_Click", x);
                 System.Windows.Forms.MessageBox.Show(x.Message, "Ошибка при подтверждении выбора", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
             }
         }

@@ -25,7 +25,7 @@ using Document = Microsoft.Office.Interop.Word.Document;
 namespace MiviVan
 {
     /// <summary>
-    /// Interaction logic for ucLinkVersionConfirm.xaml
+    /// Interaction logic for cpLinkVersionConfirm.xaml
     /// </summary>
     public partial class cpLinkVersionConfirm : System.Windows.Controls.UserControl
     {

@@ -145,7 +145,7 @@ namespace MiviVan
 
         private void AboutSystem_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            Process.Start(new ProcessStartInfo { FileName = $"https://service.example/premium/about", UseShellExecute = true });
+            Process.Start(new ProcessStartInfo { FileName = "https://service.example/premium/about", UseShellExecute = true });
             e.Handled = true;
         }
 

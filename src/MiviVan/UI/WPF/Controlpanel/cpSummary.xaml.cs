@@ -58,9 +58,9 @@ namespace MiviVan
             {
                 if (GV.LinkVerBag == null)
                 {
-                    ApiClient aw = new ApiClient();
+                    ApiClient apiClient = new ApiClient();
                     List<string> uuids = proc.GetUuidLinks(GV.DataContent);
-                    LinkVerBag docs = await aw.GetLinkVerBag(uuids); //Самое важно - длительная операция
+                    LinkVerBag docs = await apiClient.GetLinkVerBag(uuids); //Самое важно - длительная операция
                     if (docs == null)
                     {
                         _logger.Warn("cpLinkVerReg: Ответ пустой Уточнение ссылок");
@@ -113,10 +113,10 @@ namespace MiviVan
 				Receive(ProgramFunction.LinkVerStart);
 				System.Windows.Forms.Application.DoEvents();
 
-				ApiClient clApi = new ApiClient();
+				ApiClient apiClient = new ApiClient();
 				JalrelixProc proc = new JalrelixProc();
 				List<string> uuids = proc.GetUuidLinks(GV.DataContent);
-				LinkVerBag docs = await clApi.GetLinkVerBag(uuids); //Самое важно - длительная операция
+				LinkVerBag docs = await apiClient.GetLinkVerBag(uuids); //Самое важно - длительная операция
 				if (docs == null)
 				{
 					Forms.MessageBox.Show("Ответ пустой", "Уточнение ссылок", Forms.MessageBoxButtons.OK, Forms.MessageBoxIcon.Warning);

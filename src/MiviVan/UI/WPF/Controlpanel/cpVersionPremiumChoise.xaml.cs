@@ -20,7 +20,7 @@ using ComboBoxItem = System.Windows.Controls.ComboBoxItem;
 namespace MiviVan
 {
     /// <summary>
-    /// Interaction logic for ucVersionPremiumChoise.xaml
+    /// Interaction logic for cpVersionPremiumChoise.xaml
     /// </summary>
     public partial class cpVersionPremiumChoise : System.Windows.Controls.UserControl
     {
@@ -166,7 +166,7 @@ namespace MiviVan
 	        }
             else
 	        {
-                btnSaveSettings.Background = (System.Windows.Media.Brush)new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("Gray"));
+                btnSaveSettings.Background = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("Gray"));
 	        }
         }
 
@@ -208,7 +208,7 @@ namespace MiviVan
             }
             else
             {
-                btnSaveSettings.Background = (System.Windows.Media.Brush)new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("Gray"));
+                btnSaveSettings.Background = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("Gray"));
             }
         }
     }
