@@ -35,6 +35,9 @@ namespace MiviVan.Tests
             Assert.Equal(new[] { "12345.1", "12345.2", "777.0" }, bag.GetUuids().OrderBy(x => x));
             Assert.Equal("Проставлено 4 ссылки на 2 документа", bag.SummaryText());
             Assert.Equal(8, document.Hyperlinks.Cast<Hyperlink>().Count());
+
+            bag.AddLink("https://base.docs.example/555/entry/3?uuid=555.3"); // ссылка после уточнения
+            Assert.Equal(3, bag.GetDistinct());
         }
 
         [Fact]
@@ -98,6 +101,22 @@ namespace MiviVan.Tests
 
             WordUtils.SelectHyperlinkByUrl(Entry1);
             Assert.Equal(4, Globals.ThisAddIn.Application.Selection.Start);
+
+            document = TestWord.Open("plain.xml");
+            GV.UserSettings = new UserSettings { LinkVersionType = LinkVersionType.Local, LinkVersionLocal = "http://local.example" };
+            document.Content.InsertXML(@"<pkg:package xmlns:pkg='http://schemas.microsoft.com/office/2006/xmlPackage'>
+  <pkg:part pkg:name='/word/_rels/document.xml.rels'><pkg:xmlData>
+    <Relationships xmlns='http://schemas.openxmlformats.org/package/2006/relationships'>
+      <Relationship Id='rId1' Target='https://d.docs.example/document/12345/entry/1?uuid=12345.1'/>
+    </Relationships></pkg:xmlData></pkg:part>
+  <pkg:part pkg:name='/word/document.xml'><pkg:xmlData>
+    <w:document xmlns:w='http://schemas.openxmlformats.org/wordprocessingml/2006/main' xmlns:r='http://schemas.openxmlformats.org/officeDocument/2006/relationships'><w:body><w:p>
+      <w:r><w:t xml:space='preserve'>См. </w:t></w:r><w:hyperlink r:id='rId1'><w:r><w:t>статью</w:t></w:r></w:hyperlink>
+    </w:p></w:body></w:document></pkg:xmlData></pkg:part>
+</pkg:package>");
+
+            WordUtils.SelectHyperlinkByUrl("http://local.example/#/document/12345/entry/1");
+            Assert.Equal(4, Globals.ThisAddIn.Application.Selection?.Start);
         }
 
         [Fact]

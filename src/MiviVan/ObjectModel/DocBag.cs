@@ -23,6 +23,7 @@ namespace MiviVan.ObjectModel
             if (IsJalrelixDocAddress(link))
             {
                 _links.Add(link);
+                _distinct = -1;
             }
         }
 

@@ -118,7 +118,7 @@ namespace MiviVan.Utils
                 string trimmedlink = LinkUtils.TrimUrl(needle);
                 if (GV.UserSettings.LinkVersionType == LinkVersionType.Local && !string.IsNullOrWhiteSpace(GV.UserSettings.LinkVersionLocal))
                 {
-                    trimmedlink = needle.Replace(GV.UserSettings.LinkVersionLocal + "/#", "");
+                    trimmedlink = trimmedlink.Replace(GV.UserSettings.LinkVersionLocal + "/#", "");
                 }
 
                 if (url.Contains(trimmedlink))
