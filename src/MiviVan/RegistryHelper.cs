@@ -13,9 +13,12 @@ namespace MiviVan
             {
                 sregkeypath = sregkeypath + "\\" + skey;
             }
-            if (Registry.CurrentUser.OpenSubKey(sregkeypath) == null)
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(sregkeypath))
             {
-                Registry.CurrentUser.CreateSubKey(sregkeypath);
+                if (key == null)
+                {
+                    Registry.CurrentUser.CreateSubKey(sregkeypath).Dispose();
+                }
             }
         }
 

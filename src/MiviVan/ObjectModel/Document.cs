@@ -152,7 +152,6 @@ namespace MiviVan.ObjectModel
                 int linkCount = GV.DocBag.GetLinkCount(numb);
                 int count = Entries.Count;
 
-                string linkWord = LingvoUtils.GenitiveSsylka(linkCount);
                 if(linkCount==0)
                 {
                     if(count == 1)
@@ -160,6 +159,7 @@ namespace MiviVan.ObjectModel
                         linkCount = 1;
                     }
                 }
+                string linkWord = LingvoUtils.GenitiveSsylka(linkCount);
                 string fragmentWord = LingvoUtils.GenitiveMasculine("фрагмент", count);
                 return $"{linkCount} {linkWord} на {count} {fragmentWord}";
             }

@@ -162,7 +162,7 @@ namespace MiviVan.Processors
             string content = await WebHandler.PostText(_baseurl + "/plugin/documents", json, headers, "application/json");
             File.WriteAllText("C:\\ProgramData\\Jalrelix\\doclist.json", content);
             DocList docList = JsonConvert.DeserializeObject<DocList>(content);
-            docList.SetColors();
+            docList?.SetColors();
             return docList;
         }
 

@@ -95,6 +95,7 @@ namespace MiviVan
 					break;
 				case ProgramFunction.OpenDocListFinish:
 					MainContent.Content = _cpDocList = new cpDoclist(_sidepane);
+					_cpDocList.OnReceive += _cpMain_OnReceive;
 					_loaded = false;
 					cbControl.SelectedIndex = 2;
 					_loaded = true;
@@ -185,9 +186,11 @@ namespace MiviVan
                         if (P.IsLogged())
                         {
                             if (_cpLinkVerReg == null)
+                            {
                                 _cpLinkVerReg = new cpLinkVerReg(_sidepane);
+                                _cpLinkVerReg.OnReceive += _cpMain_OnReceive;
+                            }
                             MainContent.Content = _cpLinkVerReg;
-                            _cpLinkVerReg.OnReceive += _cpMain_OnReceive;
                         }
                         else
                         {
@@ -197,9 +200,10 @@ namespace MiviVan
                         break;
                     case 2:
                         if (_cpDocList == null)
+                        {
                             _cpDocList = new cpDoclist(_sidepane);
-
-                        _cpDocList.OnReceive += _cpMain_OnReceive;
+                            _cpDocList.OnReceive += _cpMain_OnReceive;
+                        }
 
                         MainContent.Content = _cpDocList;
                         break;

@@ -160,7 +160,7 @@ namespace MiviVan
                     
 
                     var res = await api.GetDocList(_docBag).ConfigureAwait(true);
-                    if (!string.IsNullOrEmpty(res.Error))
+                    if (!string.IsNullOrEmpty(res?.Error))
                     {
                         System.Windows.Forms.MessageBox.Show(res.Error, "Список документов", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
                         return;

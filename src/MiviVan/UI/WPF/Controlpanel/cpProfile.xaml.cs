@@ -39,7 +39,7 @@ namespace MiviVan
             _sidepane = sidepane;
         }
 
-        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        private async void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -52,7 +52,7 @@ namespace MiviVan
             }
             try
             {
-                CheckVersionPremiumChoise();
+                await CheckVersionPremiumChoise();
             }
             catch(Exception ex)
             {
@@ -61,7 +61,7 @@ namespace MiviVan
         }
 
 
-        private async void CheckVersionPremiumChoise()
+        private async System.Threading.Tasks.Task CheckVersionPremiumChoise()
         {
             if(!P.IsLogged())
             {

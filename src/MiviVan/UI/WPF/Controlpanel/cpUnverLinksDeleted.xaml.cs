@@ -68,7 +68,7 @@ namespace MiviVan
                 ApiClient apiClient = new ApiClient();
                 DocList docList = await apiClient.GetDocList(_docBag);
 
-                if (!string.IsNullOrEmpty(docList.Error))
+                if (!string.IsNullOrEmpty(docList?.Error))
                 {
                     Forms.MessageBox.Show(docList.Error, "Список документов", Forms.MessageBoxButtons.OK, Forms.MessageBoxIcon.Warning);
                     return;
